@@ -1,0 +1,21 @@
+using System;
+using System.Net.Sockets;
+using System.Windows.Forms;
+
+namespace midonet
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            // Runs the message loop on this STA thread until Form1 closes.
+            Application.Run(new Form1());
+        }
+    }
+}
