@@ -37,7 +37,8 @@ namespace midonet
         private byte[] ReadStream(int length)
         {
             byte[] data = new byte[length];
-            int i = this.tcpStream.Read(data, 0, length);
+            // A read of 0 bytes would wait for the next frame's data, so an empty payload skips it.
+            int i = length == 0 ? 0 : this.tcpStream.Read(data, 0, length);
             while (i != length)
             {
                 i += this.tcpStream.Read(data, i, length - i);
@@ -56,6 +57,9 @@ namespace midonet
                     // Modified to 8 byes for TimeStamp support
                     if (this.tcpClient.Available < 8)
                     {
+                        // Readable with nothing to read: the peer has closed.
+                        if (this.tcpClient.Client.Poll(0, SelectMode.SelectRead) && this.tcpClient.Available == 0)
+                            break;
                         System.Threading.Thread.Sleep(10);
                         continue;
                     }
