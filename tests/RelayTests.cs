@@ -40,7 +40,6 @@ namespace midonet.Tests
 			}
 		}
 
-
 		[Fact]
 		public void ToneArrivesAsTheSameToneAndBoostRaisesIt()
 		{
