@@ -45,6 +45,15 @@ namespace midonet.Tests
 				tcp[1].Close();
 				Assert.Equal(-1, next().Item1);
 			}
+
+			// A peer that closes in the middle of a frame ends the reader too.
+			tcp = Connect();
+			using (new TCPMessageHelper(tcp[0], (m, t, d) => received.Add(Tuple.Create(m, t, d))))
+			{
+				tcp[1].GetStream().Write(Frame(6, 0, 1, 2, 3, 4, 5), 0, 10);
+				tcp[1].Close();
+				Assert.Equal(-1, next().Item1);
+			}
 		}
 
 		[Fact]

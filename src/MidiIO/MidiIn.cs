@@ -81,7 +81,8 @@ namespace MidiIO
 
 				// Buffers are not re-added inside the driver callback; the worker thread returns
 				// them with midiInAddBuffer instead.
-				WaitingForCloseBuffers.Enqueue(Buffer);
+				lock (WaitingForCloseBuffers)
+					WaitingForCloseBuffers.Enqueue(Buffer);
 				BufferCloseEvent.Set();
 			}
 			if (wMsg == WinMM.MIM_DATA)
@@ -97,7 +98,9 @@ namespace MidiIO
 
 				while (WaitingForCloseBuffers.Count > 0)
 				{
-					MidiBuffer Buffer = WaitingForCloseBuffers.Dequeue();
+					MidiBuffer Buffer;
+					lock (WaitingForCloseBuffers)
+						Buffer = WaitingForCloseBuffers.Dequeue();
 
 					// After Close begins, dequeued buffers are dropped rather than re-added, so
 					// none is queued again while the device is being reset.
@@ -136,11 +139,11 @@ namespace MidiIO
 
 			OnLongMsg = null;
 			OnShortMsg = null;
-			// Reset before stopping the worker so the driver hands back every pending buffer while
-			// callbacks are already cleared.
+			// Closing is set before the reset, so the worker drops the buffers that the driver
+			// hands back instead of adding them again.
+			Closing = true;
 			WinMM.midiInReset(DeviceHandle);
 
-			Closing = true;
 			// Wakes the worker so it sees Closing and exits; Join then waits before the handle is
 			// closed.
 			BufferCloseEvent.Set();

@@ -44,7 +44,8 @@ namespace WaveIO
 
             //ここでバッファを解放する。
             DataBufferHandle.Free();
-            // The GCHandle in dwUser is not freed here.
+            // The GCHandle in dwUser is freed too, or it would keep this object alive forever.
+            ((GCHandle)((WinMM.WaveHeader)Marshal.PtrToStructure(pHeader, typeof(WinMM.WaveHeader))).dwUser).Free();
             Data = null;
             Marshal.FreeHGlobal(pHeader);
             pHeader = IntPtr.Zero;
@@ -160,7 +161,8 @@ namespace WaveIO
 
                 // Unprepare and Dispose are not called here; they run on WaveOutProcThread, which
                 // the callback hands buffers to through this queue and the event.
-                WaitingForCloseBuffers.Enqueue((WaveBuffer)((GCHandle)Header.dwUser).Target);
+                lock (WaitingForCloseBuffers)
+                    WaitingForCloseBuffers.Enqueue((WaveBuffer)((GCHandle)Header.dwUser).Target);
 
                 BufferCloseEvent.Set();//バッファがNONEになったことを表示す
             }
@@ -174,7 +176,9 @@ namespace WaveIO
 
                 while (WaitingForCloseBuffers.Count > 0)//存在している間実行される
                 {
-                    WaveBuffer wr = WaitingForCloseBuffers.Dequeue();//バッファを一時的に削除する
+                    WaveBuffer wr;
+                    lock (WaitingForCloseBuffers)
+                        wr = WaitingForCloseBuffers.Dequeue();//バッファを一時的に削除する
 
                     WinMM.waveOutUnprepareHeader(DeviceHandle, wr.pHeader, WinMM.SizeOfWAVEHDR);//前処理を解除する
                     wr.Dispose();//削除できたバッファを開放してやる
@@ -246,10 +250,11 @@ namespace WaveIO
             if (DeviceHandle == IntPtr.Zero) return;
 
             OnData = null;//イベントハンドラがある場合消去する
-            // The reset returns pending buffers through WIM_DATA before Closing is set; OnData is
-            // already null, so the caller does not see them.
-            WinMM.waveInReset(DeviceHandle);//バッファからデータを削除
+            // Closing is set before the reset, which returns pending buffers through WIM_DATA, so
+            // the worker does not add them again; OnData is already null, so the caller does not
+            // see them.
             Closing = true;
+            WinMM.waveInReset(DeviceHandle);//バッファからデータを削除
             BufferCloseEvent.Set();//開放の指示を出す
             WaveInProcThread.Join();//スレッドが動いている場合戻るまで待つ
             WinMM.waveInClose(DeviceHandle);//メモリからデータを放流（多人数で共有する際に困るから）
@@ -293,7 +298,8 @@ namespace WaveIO
                 // waveInAddBuffer without the handler's data being overwritten.
                 if (OnData != null) OnData(Data, (uint)(int)param2);//データの取得イベント ( byte[]型の情報, uint型の時間情報 ) を外部提供
 
-                WaitingForCloseBuffers.Enqueue(Buffer);//キューにバッファーを放り込む
+                lock (WaitingForCloseBuffers)
+                    WaitingForCloseBuffers.Enqueue(Buffer);//キューにバッファーを放り込む
 
                 BufferCloseEvent.Set();//バッファ解放の指示を出す
             }
@@ -307,7 +313,9 @@ namespace WaveIO
 
                 while (WaitingForCloseBuffers.Count > 0)
                 {
-                    WaveBuffer wr = WaitingForCloseBuffers.Dequeue();
+                    WaveBuffer wr;
+                    lock (WaitingForCloseBuffers)
+                        wr = WaitingForCloseBuffers.Dequeue();
 
                     // While closing, buffers are no longer handed back, so the reset device stops
                     // receiving them; these buffers are not disposed here.

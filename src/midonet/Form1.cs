@@ -84,8 +84,9 @@ namespace midonet
         /// </summary>
         private void Finalizer()
         {
-            for (int i = 0; i < Clients.Count; i++)
-                Clients[i].Dispose();
+            lock (Clients)
+                for (int i = 0; i < Clients.Count; i++)
+                    Clients[i].Dispose();
 
             if (mi != null)
 				foreach (MidiIO.MidiIn o in mi)
@@ -135,7 +136,8 @@ namespace midonet
                 {
                     // Every accepted client shares the same wave and MIDI device objects opened by
                     // btnListen_Click.
-                    Clients.Add(new NetMIDI(Server.AcceptTcpClient(), wi, wo, mi, mo));
+                    lock (Clients)
+                        Clients.Add(new NetMIDI(Server.AcceptTcpClient(), wi, wo, mi, mo));
                 }
 
                 Thread.Sleep(100);
@@ -213,14 +215,16 @@ namespace midonet
 
         private void btnReflesh_Click(object sender, EventArgs e)
         {
-            foreach (NetMIDI nm in Clients)
-                nm.ResetTiming();
+            lock (Clients)
+                foreach (NetMIDI nm in Clients)
+                    nm.ResetTiming();
         }
 
         private void trackWaveOutBooster_Scroll(object sender, EventArgs e)
         {
-            foreach (NetMIDI nm in Clients)
-                nm.WaveOutBooster = trackWaveOutBooster.Value;
+            lock (Clients)
+                foreach (NetMIDI nm in Clients)
+                    nm.WaveOutBooster = trackWaveOutBooster.Value;
         }
 
         /// <summary>

@@ -41,7 +41,11 @@ namespace midonet
             int i = length == 0 ? 0 : this.tcpStream.Read(data, 0, length);
             while (i != length)
             {
-                i += this.tcpStream.Read(data, i, length - i);
+                int read = this.tcpStream.Read(data, i, length - i);
+                // Read gives 0 only once the peer has closed, so a frame cut short ends the reader.
+                if (read == 0)
+                    throw new System.IO.EndOfStreamException();
+                i += read;
                 Thread.Sleep(0); // Relax-a-bit
             }
 
@@ -74,8 +78,9 @@ namespace midonet
                     int message = BitConverter.ToUInt16(Header, 2);
                     uint timestamp = BitConverter.ToUInt32(Header, 4);
 
-                    // Slack-it until we download the full packet
-                    while (this.tcpClient.Available < length)
+                    // Slack-it until we download the full packet, or until the socket turns
+                    // readable: ReadStream then waits for the rest and sees the peer's close.
+                    while (this.tcpClient.Available < length && !this.tcpClient.Client.Poll(0, SelectMode.SelectRead))
                         Thread.Sleep(1);
 
                     // Length may be 0, as for GAPRESET, which gives an empty array rather than
