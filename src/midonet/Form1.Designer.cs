@@ -71,7 +71,7 @@ namespace midonet
             this.tab.SelectedIndex = 0;
             this.tab.Size = new System.Drawing.Size(594, 236);
             this.tab.TabIndex = 8;
-            this.tab.Selecting += new System.Windows.Forms.TabControlCancelEventHandler(this.tab_SelectedIndexChanged);
+            this.tab.Selecting += new System.Windows.Forms.TabControlCancelEventHandler(this.tab_Selecting);
             // 
             // tabPage1
             // 

@@ -338,7 +338,7 @@ namespace midonet
         /// Wired to the Selecting event, so setting Cancel keeps the current tab when server mode
         /// is chosen without the LAME DLL.
         /// </summary>
-        private void tab_SelectedIndexChanged(object sender, TabControlCancelEventArgs e)
+        private void tab_Selecting(object sender, TabControlCancelEventArgs e)
         {
             if (e.TabPageIndex == 0 && !Lame.Available)
             {
