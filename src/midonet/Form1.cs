@@ -6,12 +6,8 @@ using System.Windows.Forms;
 using System.Threading;
 using WaveIO;
 using Net = System.Net;
-using Com = System.ComponentModel;
-using Reflection = System.Reflection;
-using Resources = System.Resources;
 using System.Xml.Serialization;
 using LameMP3Encoder;
-using System.Security;
 
 namespace midonet
 {
