@@ -296,7 +296,7 @@ namespace WaveIO
 
                 // The handler gets its own copy, so the device buffer can be handed back to
                 // waveInAddBuffer without the handler's data being overwritten.
-                if (OnData != null) OnData(Data, (uint)(int)param2);//データの取得イベント ( byte[]型の情報, uint型の時間情報 ) を外部提供
+                if (OnData != null) OnData(Data, (uint)param2);//データの取得イベント ( byte[]型の情報, uint型の時間情報 ) を外部提供
 
                 lock (WaitingForCloseBuffers)
                     WaitingForCloseBuffers.Enqueue(Buffer);//キューにバッファーを放り込む

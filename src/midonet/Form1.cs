@@ -168,7 +168,7 @@ namespace midonet
             }
             catch (Exception e2)
             {
-                MessageBox.Show((e2.Message), "初期化エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(e2.Message, "初期化エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Any failure, including a port already in use or a missing device, closes the
                 // whole application after the message.
                 Finalizer();
@@ -204,7 +204,7 @@ namespace midonet
             }
             catch(Exception e2)
             {
-                MessageBox.Show((e2.Message), "初期化エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(e2.Message, "初期化エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Finalizer();
             }
         }

@@ -227,7 +227,7 @@ namespace midonet
                 return;
             }
 
-            switch ((Message)(ushort)msg)
+            switch ((Message)msg)
             {
                 default:
                     break;
@@ -242,7 +242,7 @@ namespace midonet
                 case Message.MIDILONG:
                 case Message.MIDISHORT:
                     // A short message carries exactly one 32-bit value
-                    if ((Message)(ushort)msg == Message.MIDISHORT && (data == null || data.Length < 4))
+                    if ((Message)msg == Message.MIDISHORT && (data == null || data.Length < 4))
                         break;
 
                     // Work out if we need to adjust the timing value to get packets played in sync
@@ -252,7 +252,7 @@ namespace midonet
                         // Example: a packet sent at 1000 that arrives when the local clock reads
                         // 1040 sets gap to 40 and plays at 1040. A later packet sent at 1100 then
                         // plays at 1140, even if it arrives sooner.
-                        this.midiQueue.Enqueue(new Packet((int)timestamp + this.gap, (Message)(ushort)msg, data));
+                        this.midiQueue.Enqueue(new Packet((int)timestamp + this.gap, (Message)msg, data));
                     }
                     break;
                 case Message.MP3:

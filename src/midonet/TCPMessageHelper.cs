@@ -88,7 +88,7 @@ namespace midonet
                     byte[] data = ReadStream(length);
 
                     if (this.OnTCPMessage != null)
-                        this.OnTCPMessage((int)message, timestamp, data);
+                        this.OnTCPMessage(message, timestamp, data);
                 }
             }
             catch { }
