@@ -36,7 +36,7 @@ namespace AcmMP3Decoder
 		public byte[] Decode(byte[] Data)
 		{
 			if (DeviceHandle == IntPtr.Zero)
-				throw new System.InvalidOperationException("まだ開いてないんですけど。");
+				throw new InvalidOperationException("まだ開いてないんですけど。");
 
 			// Leftover bytes from the previous call go in front of the new data so that split
 			// frames are joined back together.
@@ -50,8 +50,8 @@ namespace AcmMP3Decoder
 			uint pOut;
 			WinMMNaitive.WinMM.acmStreamSize(DeviceHandle, (uint)fullData.Length, out pOut, 1u);
 
-			GCHandle handle = GCHandle.Alloc(fullData, System.Runtime.InteropServices.GCHandleType.Pinned);
-			GCHandle handle2 = GCHandle.Alloc(OutputBuffer, System.Runtime.InteropServices.GCHandleType.Pinned);
+			GCHandle handle = GCHandle.Alloc(fullData, GCHandleType.Pinned);
+			GCHandle handle2 = GCHandle.Alloc(OutputBuffer, GCHandleType.Pinned);
 
 			IntPtr ptrStreamHeader = Marshal.AllocHGlobal(WinMMNaitive.WinMM.SizeOfACMSTREAMHEADER);
 

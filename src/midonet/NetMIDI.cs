@@ -282,7 +282,7 @@ namespace midonet
                     
                     // Wait until synchro time to fire the message
                     while (!this.RessetingGap && (int)this.timer.GetTime() < msg.timestamp)
-                        System.Threading.Thread.Sleep(1);
+                        Thread.Sleep(1);
 
                     if (msg.msg == Message.MIDISHORT)
                     {
@@ -305,7 +305,7 @@ namespace midonet
                 // Cleared only after the queue empties, so a reset flushes everything already
                 // queued.
                 this.RessetingGap = false;
-                System.Threading.Thread.Sleep(1);
+                Thread.Sleep(1);
             }
         }
     }

@@ -64,7 +64,7 @@ namespace midonet
                         // Readable with nothing to read: the peer has closed.
                         if (this.tcpClient.Client.Poll(0, SelectMode.SelectRead) && this.tcpClient.Available == 0)
                             break;
-                        System.Threading.Thread.Sleep(10);
+                        Thread.Sleep(10);
                         continue;
                     }
 
@@ -117,10 +117,10 @@ namespace midonet
             byte[] packet = new byte[data.Length + 8];
             
             // The payload must stay under 65536 bytes, because its length is written as a ushort.
-            System.Array.Copy(BitConverter.GetBytes((ushort)data.Length), 0, packet, 0, 2);
-            System.Array.Copy(BitConverter.GetBytes(msg), 0, packet, 2, 2);
-            System.Array.Copy(BitConverter.GetBytes(timestamp), 0, packet, 4, 4);
-            System.Array.Copy(data, 0, packet, 8, data.Length);
+            Array.Copy(BitConverter.GetBytes((ushort)data.Length), 0, packet, 0, 2);
+            Array.Copy(BitConverter.GetBytes(msg), 0, packet, 2, 2);
+            Array.Copy(BitConverter.GetBytes(timestamp), 0, packet, 4, 4);
+            Array.Copy(data, 0, packet, 8, data.Length);
 
             if (this.tcpClient.Connected)
             {
