@@ -76,14 +76,14 @@ namespace midonet.Tests
 		}
 
 		[Fact]
-		public void GetIDFromStingFallsBackToTheDefault()
+		public void GetIDFromStringFallsBackToTheDefault()
 		{
 			using (Form1 form = new Form1())
 			{
 				string[] names = { "Stand-in MIDI In 0", "Stand-in MIDI In 1" };
-				Assert.Equal(1, form.GetIDFromSting(names, "Stand-in MIDI In 1", 7));
-				Assert.Equal(7, form.GetIDFromSting(names, null, 7));
-				Assert.Equal(7, form.GetIDFromSting(names, "Stand-in MIDI In 2", 7));
+				Assert.Equal(1, form.GetIDFromString(names, "Stand-in MIDI In 1", 7));
+				Assert.Equal(7, form.GetIDFromString(names, null, 7));
+				Assert.Equal(7, form.GetIDFromString(names, "Stand-in MIDI In 2", 7));
 			}
 		}
 

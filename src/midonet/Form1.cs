@@ -226,7 +226,7 @@ namespace midonet
         /// <summary>
         /// Returns the position of key in searchfor, or defaultval when key is null or not found.
         /// </summary>
-        public int GetIDFromSting(string[] searchfor, string key, int defaultval)
+        public int GetIDFromString(string[] searchfor, string key, int defaultval)
         {
             if (key == null)
                 return defaultval;
@@ -262,10 +262,10 @@ namespace midonet
             // range, the remaining settings are skipped. Earlier assignments stay in place.
             try
             {
-                comboMidiIn.SelectedIndex = GetIDFromSting(MidiIO.MidiIn.GetDeviceNames(), sets.mi, 0);
-                comboMidiOut.SelectedIndex = GetIDFromSting(MidiIO.MidiOut.GetDeviceNames(), sets.mo, 0);
-                comboWaveIn.SelectedIndex = GetIDFromSting(WaveIO.WaveIn.GetDeviceNames(), sets.wi, 0);
-                comboWaveOut.SelectedIndex = GetIDFromSting(WaveIO.WaveOut.GetDeviceNames(), sets.wo, 0);
+                comboMidiIn.SelectedIndex = GetIDFromString(MidiIO.MidiIn.GetDeviceNames(), sets.mi, 0);
+                comboMidiOut.SelectedIndex = GetIDFromString(MidiIO.MidiOut.GetDeviceNames(), sets.mo, 0);
+                comboWaveIn.SelectedIndex = GetIDFromString(WaveIO.WaveIn.GetDeviceNames(), sets.wi, 0);
+                comboWaveOut.SelectedIndex = GetIDFromString(WaveIO.WaveOut.GetDeviceNames(), sets.wo, 0);
 
                 string[] mis = MidiIO.MidiIn.GetDeviceNames();
                 for (int i = 0; i < mis.Length; i++)

@@ -61,7 +61,7 @@ namespace midonet
         /// While true, the writer thread plays queued packets without waiting. It clears the flag
         /// once the queue is drained.
         /// </summary>
-        private bool RessetingGap = false;
+        private bool ResettingGap = false;
         private Thread midiWriterThread = null;
 
         public NetMIDI(TcpClient tcp, WaveIO.WaveIn wi, WaveIO.WaveOut wo, MidiIO.MidiIn[] mi, MidiIO.MidiOut[] mo)
@@ -176,7 +176,7 @@ namespace midonet
 
             // Makes the writer release everything queued at once instead of waiting under the old
             // gap.
-            this.RessetingGap = true;
+            this.ResettingGap = true;
             this.gap = 0;
             this.timer.Reset();
             this.tcpClient.Write((ushort)Message.GAPRESET, 0, null);
@@ -194,7 +194,7 @@ namespace midonet
             disposed = true;
 
             // Just make sure the midi write queue has flushed
-            this.RessetingGap = true;
+            this.ResettingGap = true;
             while (this.midiWriterThread != null && this.midiWriterThread.IsAlive)
                 Thread.Sleep(1);
 
@@ -233,7 +233,7 @@ namespace midonet
                     break;
                 case Message.GAPRESET:
                     // +/- 30 to try and make sure no notes are skipped
-                    this.RessetingGap = true;
+                    this.ResettingGap = true;
                     this.timer.Reset();
                     // Only later packets raise gap, so this start value lasts until a packet
                     // arrives with a measured delay above -30.
@@ -281,7 +281,7 @@ namespace midonet
                     }
                     
                     // Wait until synchro time to fire the message
-                    while (!this.RessetingGap && (int)this.timer.GetTime() < msg.timestamp)
+                    while (!this.ResettingGap && (int)this.timer.GetTime() < msg.timestamp)
                         Thread.Sleep(1);
 
                     if (msg.msg == Message.MIDISHORT)
@@ -304,7 +304,7 @@ namespace midonet
 
                 // Cleared only after the queue empties, so a reset flushes everything already
                 // queued.
-                this.RessetingGap = false;
+                this.ResettingGap = false;
                 Thread.Sleep(1);
             }
         }
