@@ -25,11 +25,11 @@ namespace AcmMP3Decoder
 			// to. A nonzero result means no codec is available.
 			int ret = WinMMNaitive.WinMM.acmFormatSuggest(IntPtr.Zero, ref mf, ref pcm, (uint)
 				Marshal.SizeOf(typeof(WinMMNaitive.WinMM.WaveFormatEx)), 0x10000u);
-			if (ret != 0)
+			if (ret != WinMMNaitive.WinMM.MMSYSERR_NOERROR)
 				throw new Exception("このマシン、MP3デコードできないって言ってるんですけど^^;; (" + ret + ")");
 
 			ret = WinMMNaitive.WinMM.acmStreamOpen(out DeviceHandle, IntPtr.Zero, ref mf, ref pcm, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, 0u);
-			if (ret != 0)
+			if (ret != WinMMNaitive.WinMM.MMSYSERR_NOERROR)
 				throw new Exception("なんか知らんが、ACM開けないってさ (" + ret + ")");
 		}
 

@@ -100,7 +100,7 @@ namespace WaveIO
             Proc = new WinMM.WaveOutProc(WaveOutProc);
             int Result = WinMM.waveOutOpen(out DeviceHandle, DeviceId, ref Format, Proc, IntPtr.Zero, WinMM.CALLBACK_FUNCTION);//デバイスを開く
 
-            if (Result != 0) throw new Exception("デバイスが開けませんでした。(" + Result + ")");
+            if (Result != WinMM.MMSYSERR_NOERROR) throw new Exception("デバイスが開けませんでした。(" + Result + ")");
 
             WaveOutProcThread = new Thread(WaveOutProcThreadStart);
             WaveOutProcThread.Start();
@@ -239,7 +239,7 @@ namespace WaveIO
             Proc = new WinMM.WaveInProc(WaveInProc);
             int Result = WinMM.waveInOpen(out DeviceHandle, DeviceId, ref Format, Proc, IntPtr.Zero, WinMM.CALLBACK_FUNCTION);
 
-            if (Result != 0) throw new Exception("デバイスが開けませんでした。(" + Result + ")");
+            if (Result != WinMM.MMSYSERR_NOERROR) throw new Exception("デバイスが開けませんでした。(" + Result + ")");
 
             WaveInProcThread = new Thread(WaveInProcThreadStart);
             WaveInProcThread.Start();
